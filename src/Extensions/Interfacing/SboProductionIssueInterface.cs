@@ -69,11 +69,11 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
 
                 if (productionHeader != null)
                 {
-                    // If the header has no orderId attribute, this is null and the switch below
-                    // throws a NullReferenceException instead of the "not present" message.
+                    // If the header has no orderId attribute, this is null and the order number
+                    // stays null, which the "not present" check below reports.
                     XmlNode productionOrderDocNumNode = productionHeader.Attributes[Definitions.PRODUCTION_ORDER_DOC_NUM];
 
-                    switch (productionOrderDocNumNode.Name)
+                    switch (productionOrderDocNumNode?.Name)
                     {
                         case Definitions.PRODUCTION_ORDER_DOC_NUM:
                             productionOrderDocNum = SystemInt32Convertor.ObjectToIntOrNull(productionOrderDocNumNode.InnerText);
@@ -130,9 +130,9 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
                         double? quantity = null;
 
                         // totalPlaced is required on every MaterialHandlerSummary. A missing
-                        // attribute throws a NullReferenceException here, before the quantity
-                        // check further down.
-                        quantity = SystemDoubleConvertor.ObjectToDoubleOrNull(lineNode.Attributes[Definitions.QUANTITY].InnerText);
+                        // attribute leaves the quantity null, which the quantity check further
+                        // down reports.
+                        quantity = SystemDoubleConvertor.ObjectToDoubleOrNull(lineNode.Attributes[Definitions.QUANTITY]?.InnerText);
 
                         var productionLineComponents = lineNode.SelectNodes(Definitions.PRODUCTION_ISSUE_LINE_COMPONENT);
 
@@ -196,19 +196,15 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
                             {
                                 if (productionOrderRecordset.EoF)
                                 {
-                                    // This message names the production order, but it also fires
-                                    // when the pallet, or its item on the order, is not found in
-                                    // stock.
-                                    throw new FensanixException(string.Format("The production order number '{0}' is not known.", productionOrderDocNum));
+                                    // The pallet, or its item on the order, is not found in stock.
+                                    throw new FensanixException(String.Format("The sscc '{0}' of item '{1}' is not in stock on the production order in line {2}.", sscc, itemCode, rowCounter));
                                 }
                                 else
                                 {
                                     batchNumber = productionOrderRecordset.GetTypedValue<string>("BatchNumber");
                                     seqNum = productionOrderRecordset.GetTypedValue<int?>("LineNum");
-                                    // A null BestBeforeDate from the LEFT JOIN is read as a
-                                    // non-nullable DateTime, so BBD holds a value whenever this
-                                    // line succeeds.
-                                    BBD = productionOrderRecordset.GetTypedValue<DateTime>("BestBeforeDate");
+                                    // A null BestBeforeDate from the LEFT JOIN leaves BBD empty.
+                                    BBD = productionOrderRecordset.GetTypedValue<DateTime?>("BestBeforeDate");
                                     qualityCode = productionOrderRecordset.GetTypedValue<string>("QualityStatusCode");
                                     locationCode = productionOrderRecordset.GetTypedValue<string>("StorLocCode");
                                 }
@@ -292,8 +288,7 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
             {
                 s_log.Error(ex);
 
-                // Using "throw ex" resets the stack trace to this method.
-                throw ex;
+                throw;
             }
 
             return currentCounter;
