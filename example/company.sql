@@ -1,5 +1,5 @@
 -- Sample rows for the stand-in company database (stubs/schema.sql).
-INSERT INTO OITM VALUES ('PCB-100'), ('RES-10K'), ('CAP-100N');
+INSERT INTO OITM VALUES ('PCB-100', NULL), ('RES-10K', NULL), ('CAP-100N', '4012345000108');
 -- Order 1001 is released, order 1002 only planned.
 INSERT INTO OWOR VALUES (1, 1001, 'PCB-100', 'PL01', 'S', 'R'), (2, 1002, 'PCB-100', 'PL01', 'S', 'P');
 INSERT INTO WOR1 VALUES (1, 0, 'RES-10K'), (1, 1, 'CAP-100N'), (2, 0, 'RES-10K'), (2, 1, 'CAP-100N');

@@ -100,11 +100,11 @@ namespace Fensanix.Sbo.Logex.Data.Providers
         }
 
         /// <summary>
-        /// The item from the item master, or null when it is not there.
+        /// The item from the item master by its item code or bar code, or null when it is not there.
         /// </summary>
         public PmxItemInfo GetItemInfo(string itemCode)
         {
-            object value = QueryValue("SELECT ItemCode FROM OITM WHERE ItemCode = $p0", itemCode);
+            object value = QueryValue("SELECT ItemCode FROM OITM WHERE ItemCode = $p0 OR CodeBars = $p0", itemCode);
             return value == null ? null : new PmxItemInfo { ItemCode = (string)value };
         }
     }

@@ -1,6 +1,7 @@
 -- Stand-in for the company database: the tables and columns that the extension's SQL
 -- (src/SboCommands.cs) and the stand-in providers (stubs/Logex.cs) use. Dates are ISO text.
-CREATE TABLE OITM (ItemCode TEXT PRIMARY KEY);
+-- Items with their bar code, which a report may give in place of the item code.
+CREATE TABLE OITM (ItemCode TEXT PRIMARY KEY, CodeBars TEXT);
 CREATE TABLE OWOR (DocEntry INTEGER PRIMARY KEY, DocNum INTEGER NOT NULL UNIQUE, ItemCode TEXT, U_PMX_PLCD TEXT, Type TEXT, Status TEXT NOT NULL);
 CREATE TABLE WOR1 (DocEntry INTEGER NOT NULL, LineNum INTEGER NOT NULL, ItemCode TEXT NOT NULL, PRIMARY KEY (DocEntry, LineNum));
 CREATE TABLE PMX_OSPL (Code TEXT PRIMARY KEY, OutputLocationCode TEXT);

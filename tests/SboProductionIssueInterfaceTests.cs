@@ -48,7 +48,11 @@ namespace Fensanix.Sbo.Logex.Zenlator.Tests
         [Fact]
         public void ImportBooksOneIssueLinePerSummaryFromStock()
         {
-            Import(Sample("TR1001.xml"));
+            // The capacitor is given by its bar code; the line is booked with its item code.
+            string file = Path.Combine(m_folder, "TR1001.xml");
+            File.WriteAllText(file, File.ReadAllText(Sample("TR1001.xml")).Replace("\"CAP-100N\"", "\"4012345000108\""));
+
+            Import(file);
 
             Assert.Equal("1|0|RES-10K|250|B2026-117|2027-06-30|RELEASED|LOC-A1|1|WH01|202|1|0\n1|1|CAP-100N|120|||RELEASED|LOC-B4|2|WH02|202|1|1\n",
                 Query("SELECT DocEntry, LineNum, ItemCode, Quantity, BatchNumber, BestBeforeDate, QualityStatusCode, StorLocCode, LogUnitIdentKey, WhsCode, BaseType, BaseEntry, BaseLine FROM PMX_PRIS JOIN PMX_PRIL USING (DocEntry)"));

@@ -182,7 +182,7 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
                             }
 
                             // The item code is validated against the item master, and the master's
-                            // ItemCode is used in the stock query.
+                            // ItemCode is used in the stock query and on the issue line.
                             PmxItemInfo itemInfo = itemProvider.GetItemInfo(itemCode);
 
                             if (itemInfo == null)
@@ -220,7 +220,7 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
                             {
                                 documentLineInfo.BestBeforeDate = BBD;
                             }
-                            documentLineInfo.ItemCode = itemCode;
+                            documentLineInfo.ItemCode = itemInfo.ItemCode;
                             documentLineInfo.SSCC = sscc;
 
                             if (!String.IsNullOrEmpty(sscc))
