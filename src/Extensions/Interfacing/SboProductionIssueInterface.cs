@@ -54,12 +54,12 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
                     throw new FensanixException(FensanixErrors.FileNotFound(s_log, filePath));
                 }
 
-                XmlDocument goodsReceiptDoc = new XmlDocument();
-                goodsReceiptDoc.Load(primaryFile.FullName);
+                XmlDocument placementReportDoc = new XmlDocument();
+                placementReportDoc.Load(primaryFile.FullName);
 
                 // Only the first itemInfo element is read, and its orderId attribute gives the
                 // order document number.
-                XmlNode productionHeader = goodsReceiptDoc.GetElementsByTagName(Definitions.PRODUCTION_ISSUE_HEADER)[0];
+                XmlNode productionHeader = placementReportDoc.GetElementsByTagName(Definitions.PRODUCTION_ISSUE_HEADER)[0];
                 int productionOrderEntry;
 
                 int? productionOrderDocNum = null;
@@ -119,7 +119,7 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
                 // messages to locate the bad line.
                 int rowCounter = 1;
 
-                XmlNode productionLines = goodsReceiptDoc.GetElementsByTagName(Definitions.PRODUCTION_ISSUE_LINES)[0];
+                XmlNode productionLines = placementReportDoc.GetElementsByTagName(Definitions.PRODUCTION_ISSUE_LINES)[0];
 
                 if (productionLines != null)
                 {
