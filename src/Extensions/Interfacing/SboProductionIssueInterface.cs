@@ -146,7 +146,7 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
 
                             string batchNumber = null;
                             string itemCode = null;
-                            int? seqNum = null;
+                            int? lineNum = null;
                             string locationCode = null;
                             string qualityCode = null;
                             string sscc = null;
@@ -190,23 +190,23 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
                                 throw new FensanixException(String.Format("The item code '{0}' is not known in line {1}.", itemCode, rowCounter));
                             }
 
-                            string productionOrderCommand = SboCommands.GetSSCCInfo(productionOrderEntry, sscc, itemInfo.ItemCode, conn.DbCultureInfo);
+                            string ssccInfoCommand = SboCommands.GetSSCCInfo(productionOrderEntry, sscc, itemInfo.ItemCode, conn.DbCultureInfo);
 
-                            using (var productionOrderRecordset = SboRecordsetHelper.RunQuery(s_log, productionOrderCommand, conn))
+                            using (var ssccInfoRecordset = SboRecordsetHelper.RunQuery(s_log, ssccInfoCommand, conn))
                             {
-                                if (productionOrderRecordset.EoF)
+                                if (ssccInfoRecordset.EoF)
                                 {
                                     // The pallet, or its item on the order, is not found in stock.
                                     throw new FensanixException(String.Format("The sscc '{0}' of item '{1}' is not in stock on the production order in line {2}.", sscc, itemCode, rowCounter));
                                 }
                                 else
                                 {
-                                    batchNumber = productionOrderRecordset.GetTypedValue<string>("BatchNumber");
-                                    seqNum = productionOrderRecordset.GetTypedValue<int?>("LineNum");
+                                    batchNumber = ssccInfoRecordset.GetTypedValue<string>("BatchNumber");
+                                    lineNum = ssccInfoRecordset.GetTypedValue<int?>("LineNum");
                                     // A null BestBeforeDate from the LEFT JOIN leaves BBD empty.
-                                    BBD = productionOrderRecordset.GetTypedValue<DateTime?>("BestBeforeDate");
-                                    qualityCode = productionOrderRecordset.GetTypedValue<string>("QualityStatusCode");
-                                    locationCode = productionOrderRecordset.GetTypedValue<string>("StorLocCode");
+                                    BBD = ssccInfoRecordset.GetTypedValue<DateTime?>("BestBeforeDate");
+                                    qualityCode = ssccInfoRecordset.GetTypedValue<string>("QualityStatusCode");
+                                    locationCode = ssccInfoRecordset.GetTypedValue<string>("StorLocCode");
                                 }
                             }
 
@@ -237,7 +237,7 @@ namespace Fensanix.Sbo.Logex.Zenlator.Extensions.Interfacing
                             documentLineInfo.BaseEntry = productionOrderEntry;
                             // LineNum comes from the inner join with WOR1, so it is expected to be
                             // present. A null here throws InvalidOperationException.
-                            documentLineInfo.BaseLine = seqNum.Value;
+                            documentLineInfo.BaseLine = lineNum.Value;
                             documentLineInfo.BaseType = SboLinkDocumentType.ProductionOrder;
 
                             // The warehouse is derived from the pallet's storage location, not
